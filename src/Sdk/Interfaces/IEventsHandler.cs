@@ -1,0 +1,8 @@
+using System;
+
+namespace Plugin.Sdk.Interfaces
+{
+    public interface IEventsHandler : IDisposable
+    {
+    }
+}

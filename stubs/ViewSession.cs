@@ -1,0 +1,10 @@
+// Stand-in for the UI session library that the plug-in starts first; it is not served, and here it does nothing.
+namespace Awesome.Iiko.ViewSession
+{
+    public static class ViewSession
+    {
+        public static void Initialize()
+        {
+        }
+    }
+}
