@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Plugin.Tests
 {
+    // One class, so that xunit runs these tests, which share static state, one at a time.
     public class EntryPointTests
     {
         private const string Comment = "Приготовить к 13.12 18:30";
@@ -25,6 +26,64 @@ namespace Plugin.Tests
                 var orders = host.GetOrders();
                 Assert.Equal(new[] { Comment, Comment, null }, orders[0].Items.Select(item => item.Comment));
                 Assert.Null(orders[1].Items.Single().Comment);
+                Assert.Contains(host.LogLines, line => line.StartsWith("INFO К заказу 1"));
+            }
+        }
+
+        [Fact]
+        public void StartLogsAndFillsLocator()
+        {
+            var host = new FrontHost(Consts.IikoUserPin);
+            using (new EntryPoint())
+            {
+                Assert.Contains("INFO Plugin \"iiko-efood\" \"0.1.1\" (\"market\") started.", host.LogLines);
+                Assert.Same(host, PluginContext.Operations);
+                Assert.Same(host, PluginContext.Notifications);
+                Assert.Same(host, PluginContext.IikoLogger);
+                Assert.NotNull(PluginContext.Credentials);
+                Assert.Same(host, PluginContext.Services.GetService(typeof(Resto.Front.Api.ILicensingService)));
+            }
+        }
+
+        [Fact]
+        public void FailedStartIsLoggedAndStopStillCompletes()
+        {
+            var host = new FrontHost();
+            var entryPoint = new EntryPoint();
+            Assert.Contains(host.LogLines, line => line.StartsWith("ERROR") && line.Contains("ICredentials"));
+
+            entryPoint.Dispose();
+            Assert.Equal("INFO Plugin stopped.", host.LogLines.Last());
+        }
+
+        [Fact]
+        public void StopEndsSubscriptions()
+        {
+            var host = new FrontHost(Consts.IikoUserPin);
+            new EntryPoint().Dispose();
+            Assert.Equal("INFO Plugin stopped.", host.LogLines.Last());
+
+            host.AddOrder("EVO", ExpectedDeliverTime, new[] { "Pizza" }, NoItems);
+            host.WaitIdle(Quiet);
+            Assert.Null(host.GetOrders().Single().Items.Single().Comment);
+        }
+
+        [Fact]
+        public void ItemAddedWhileOrderIsInUseIsCommentedOnceFree()
+        {
+            var host = new FrontHost(Consts.IikoUserPin);
+            using (new EntryPoint())
+            {
+                var id = host.AddOrder("EVO", ExpectedDeliverTime, new[] { "Pizza" }, NoItems);
+                host.WaitIdle(Quiet);
+                host.SetInUse(id, true);
+                host.ChangeOrder(id, order => order.Items.Add(new CookingItem { Name = "Soup" }));
+                host.WaitIdle(Quiet);
+                Assert.Null(host.GetOrders().Single().Items.Last().Comment);
+
+                host.SetInUse(id, false);
+                host.WaitIdle(TimeSpan.FromSeconds(3));
+                Assert.All(host.GetOrders().Single().Items, item => Assert.Equal(Comment, item.Comment));
             }
         }
     }
