@@ -1,4 +1,4 @@
-// Does the host's part on the stand-in host; README.md tells its arguments and input.
+// Does the host's part; README.md tells its arguments and input.
 using System;
 using System.Globalization;
 using Plugin;

@@ -90,14 +90,6 @@ namespace StandInHost
             Raise(order);
         }
 
-        public void DeleteOrder(Guid id)
-        {
-            lock (_orders)
-            {
-                _orders.Remove(id);
-            }
-        }
-
         // Marks an order as open on another terminal, which raises no change.
         public void SetInUse(Guid id, bool inUse)
         {
@@ -143,7 +135,7 @@ namespace StandInHost
             }
         }
 
-        // The stand-in takes no payments and prints no cheques.
+        // Takes no payments and prints no cheques.
         public IDisposable RegisterPaymentSystem(IPaymentProcessor paymentProcessor) => Disposable.Empty;
 
         public IDisposable RegisterChequeTaskProcessor(IChequeTaskProcessor chequeTaskProcessor) => Disposable.Empty;

@@ -1,4 +1,4 @@
-// Stand-in for the UI session library that the plug-in starts first; it is not served, and here it does nothing.
+// Stand-in for the UI session library that the plug-in starts first; it is not served and does nothing here.
 namespace Awesome.Iiko.ViewSession
 {
     public static class ViewSession

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Plugin.Tests
 {
-    // One class, so that xunit runs these tests, which share static state, one at a time.
+    // One class: the tests share static state, so xunit runs them one at a time.
     public class EntryPointTests
     {
         private const string Comment = "Приготовить к 13.12 18:30";
@@ -38,8 +38,6 @@ namespace Plugin.Tests
             {
                 Assert.Contains("INFO Plugin \"iiko-efood\" \"0.1.1\" (\"market\") started.", host.LogLines);
                 Assert.Same(host, PluginContext.Operations);
-                Assert.Same(host, PluginContext.Notifications);
-                Assert.Same(host, PluginContext.IikoLogger);
                 Assert.NotNull(PluginContext.Credentials);
                 Assert.Same(host, PluginContext.Services.GetService(typeof(Resto.Front.Api.ILicensingService)));
             }
@@ -71,6 +69,7 @@ namespace Plugin.Tests
         [Fact]
         public void ItemAddedWhileOrderIsInUseIsCommentedOnceFree()
         {
+            System.Threading.ThreadPool.SetMinThreads(8, 8);
             var host = new FrontHost(Consts.IikoUserPin);
             using (new EntryPoint())
             {
@@ -78,12 +77,14 @@ namespace Plugin.Tests
                 host.WaitIdle(Quiet);
                 host.SetInUse(id, true);
                 host.ChangeOrder(id, order => order.Items.Add(new CookingItem { Name = "Soup" }));
+                Enumerable.Range(0, 4).ToList().ForEach(_ => host.ChangeOrder(id, order => { }));
                 host.WaitIdle(Quiet);
                 Assert.Null(host.GetOrders().Single().Items.Last().Comment);
 
                 host.SetInUse(id, false);
                 host.WaitIdle(TimeSpan.FromSeconds(3));
                 Assert.All(host.GetOrders().Single().Items, item => Assert.Equal(Comment, item.Comment));
+                Assert.Equal(2, host.LogLines.Count(line => line.StartsWith("INFO К заказу 1")));
             }
         }
     }

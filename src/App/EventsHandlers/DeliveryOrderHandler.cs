@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Interfaces;
@@ -60,17 +61,18 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
     }
 
     /// <summary>
-    /// Runs on every change of any delivery order, but only EVO orders are handled; the returned
-    /// task is not awaited, so this returns at once.
+    /// Runs on every change of any delivery order, but only EVO orders are handled; the catches
+    /// below see the policy's last failure.
     /// </summary>
-    internal void OnCreated(IDeliveryOrder deliveryOrder)
+    internal async void OnCreated(IDeliveryOrder deliveryOrder)
     {
         try{
             if (deliveryOrder.OriginName == "EVO"){
-                _asyncRetryPolicy.ExecuteAsync(() =>
+                await _asyncRetryPolicy.ExecuteAsync(() =>
                 {
                     return Task.Run(() =>
                     {
+                        Monitor.Enter(_commentedIpems);
                         try
                         {
                             // The comment is built from the event's copy before that copy is
@@ -128,6 +130,10 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
                             // Any other error is logged and false is returned, which the policy
                             // also retries.
                             return false;
+                        }
+                        finally
+                        {
+                            Monitor.Exit(_commentedIpems);
                         }
                     });
                 });

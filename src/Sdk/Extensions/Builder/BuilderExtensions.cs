@@ -39,7 +39,7 @@ namespace Plugin.Sdk.Extensions.Builder
             });
             builder.RegisterBuildCallback(context => SentrySdk.ConfigureScope(scope => scope.SetTags(getTags(context))));
 
-            // Externally owned: EntryPoint.Dispose flushes it after the container is gone.
+            // EntryPoint.Dispose flushes it after the container is gone.
             Log.Logger = new LoggerConfiguration().WriteTo.Sink(new HostLogSink(log, sentry)).CreateLogger();
             builder.RegisterInstance(Log.Logger).ExternallyOwned();
             return builder;
