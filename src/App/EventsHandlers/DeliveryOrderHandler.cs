@@ -31,7 +31,7 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
     /// Ids of items that already got the comment; it is only added to, never cleared, so it grows
     /// for the whole session.
     /// </summary>
-    private readonly List<Guid> _commentedIpems;
+    private readonly List<Guid> _commentedItems;
     private readonly AsyncRetryPolicy<bool> _asyncRetryPolicy;
     private readonly ILogger _logger;
 
@@ -44,7 +44,7 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
         _logger = logger;
         _credentials = credentials;
         _operations = operations;
-        _commentedIpems = new List<Guid>();
+        _commentedItems = new List<Guid>();
         // A false result or EntityAlreadyInUseException is retried up to 25 times, 2 seconds
         // apart: at most 26 attempts over about 50 seconds.
         _asyncRetryPolicy = Policy
@@ -72,7 +72,7 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
                 {
                     return Task.Run(() =>
                     {
-                        Monitor.Enter(_commentedIpems);
+                        Monitor.Enter(_commentedItems);
                         try
                         {
                             // The comment is built from the event's copy before that copy is
@@ -83,7 +83,7 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
                             deliveryOrder = _operations.GetDeliveryOrderById(deliveryOrder.Id);
 
                             var items = deliveryOrder.Items
-                                .Where(item => !_commentedIpems.Contains(item.Id))
+                                .Where(item => !_commentedItems.Contains(item.Id))
                                 .Where(item => item is IOrderCookingItem)
                                 .Cast<IOrderCookingItem>();
 
@@ -106,7 +106,7 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
                                 items
                                     .Select(item => item.Id)
                                     .ToList()
-                                    .ForEach(_commentedIpems.Add);
+                                    .ForEach(_commentedItems.Add);
                             }
 
                             return true;
@@ -133,7 +133,7 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
                         }
                         finally
                         {
-                            Monitor.Exit(_commentedIpems);
+                            Monitor.Exit(_commentedItems);
                         }
                     });
                 });
