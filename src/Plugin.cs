@@ -38,13 +38,9 @@ namespace Plugin
         [Obsolete("Необходимо избавится от применения.")]
         public static IPluginIntegrationService Integration => _container?.Resolve<IPluginIntegrationService>();
 
-        /// <summary>
-        /// The parameter name starts with a non-Latin letter, so it differs from a Latin-spelled
-        /// name that looks the same.
-        /// </summary>
-        public static void SetContainer(IContainer сontainer)
+        public static void SetContainer(IContainer container)
         {
-            _container = сontainer;
+            _container = container;
         }
     }
 
