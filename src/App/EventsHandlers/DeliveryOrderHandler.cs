@@ -56,7 +56,7 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
         {
             notification.DeliveryOrderChanged
                 .Select(item => item.Entity)
-                .Subscribe(OnCreated)
+                .Subscribe(OnDeliveryOrderChanged)
         };
     }
 
@@ -64,7 +64,7 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
     /// Runs on every change of any delivery order, but only EVO orders are handled; the catches
     /// below see the policy's last failure.
     /// </summary>
-    internal async void OnCreated(IDeliveryOrder deliveryOrder)
+    internal async void OnDeliveryOrderChanged(IDeliveryOrder deliveryOrder)
     {
         try{
             if (deliveryOrder.OriginName == "EVO"){
