@@ -84,8 +84,7 @@ public sealed class DeliveryOrderHandler : IEventsHandler, IDisposable
 
                             var items = deliveryOrder.Items
                                 .Where(item => !_commentedItems.Contains(item.Id))
-                                .Where(item => item is IOrderCookingItem)
-                                .Cast<IOrderCookingItem>();
+                                .OfType<IOrderCookingItem>();
 
                             // Items already commented are filtered out, so nothing is submitted
                             // when every item has a comment.
